@@ -99,7 +99,7 @@ public class Mail : IDisposable
             msg.Body = sContents.Replace("&lt;", "<").Replace("&gt;", ">");
             msg.IsBodyHtml = true;
             
-            SmtpClient smtp = new SmtpClient();
+            using SmtpClient smtp = new SmtpClient();
             smtp.Host = ProjSettings.GetAppSetting("Web_SmtpHost", "");
 
             // 2014/05/21 fix fail send by gmail
@@ -179,7 +179,7 @@ public class Mail : IDisposable
                 msg.Attachments.Add(attach);
             }
 
-            SmtpClient smtp = new SmtpClient();
+            using SmtpClient smtp = new SmtpClient();
             smtp.Host = ProjSettings.GetAppSetting("Web_SmtpHost", "");
 
             // 2014/05/21 fix fail send by gmail
